@@ -385,7 +385,7 @@ namespace Default
 
         static TWebForm1()
         {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Default.Units.Default).TypeHandle);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Default.Units.Default).TypeHandle);
         }
 
         public TWebForm1()
@@ -514,7 +514,7 @@ namespace Login
 
         static TWebForm1()
         {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Login.Units.Login).TypeHandle);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Login.Units.Login).TypeHandle);
         }
 
         public TWebForm1()
