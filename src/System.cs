@@ -430,9 +430,11 @@ namespace Login
     using System.ComponentModel;
     using System.Data;
     using System.Globalization;
+    using System.Linq;
     using System.Reflection;
     using System.Resources;
     using System.Runtime.InteropServices;
+    using System.Security.Cryptography;
     using System.Web;
     using System.Web.SessionState;
     using System.Web.Security;
@@ -490,13 +492,28 @@ namespace Login
             userName.Value = this.tbUsername.Text;
             command.Parameters.Add(userName);
             this.BdpConnection1.Open();
-            string s = this.BdpCommand1.ExecuteScalar() as string;
-            this.BdpConnection1.Close();
-            if (s != null && Borland.Delphi.Units.System.gw(s, this.tbPassword.Text) == 0)
+            string s;
+            try
+            {
+                s = this.BdpCommand1.ExecuteScalar() as string;
+            }
+            finally
+            {
+                this.BdpConnection1.Close();
+            }
+            if (s != null && Borland.Delphi.Units.System.gw(s, HashPassword(this.tbPassword.Text, Convert.FromBase64String(s))) == 0)
             {
                 FormsAuthentication.RedirectFromLoginPage(this.tbUsername.Text, false);
             }
             return;
+
+        }
+        // passwrd holds Base64 of a 16-byte salt and the first 28 bytes of the password's
+        // PBKDF2-HMAC-SHA256 with that salt, 100000 rounds: 60 characters.
+        public static string HashPassword(string password, byte[] salt)
+        {
+            salt = salt.Take(16).ToArray();
+            return Convert.ToBase64String(salt.Concat(new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256).GetBytes(28)).ToArray());
 
         }
         private void Page_Load(object sender, System.EventArgs e)

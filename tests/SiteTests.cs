@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -12,6 +13,7 @@ public class SiteTests
 {
     private const string Site = "http://127.0.0.1:8080/";
     private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
+    private static readonly string stored = Login.TWebForm1.HashPassword("секрет", Guid.NewGuid().ToByteArray());
 
     static SiteTests()
     {
@@ -20,7 +22,7 @@ public class SiteTests
             connection.Open();
             FbCommand command = new FbCommand("update or insert into users (user_name, passwrd) values (@name, @password) matching (user_name)", connection);
             command.Parameters.Add("@name", "Тестер");
-            command.Parameters.Add("@password", "секрет");
+            command.Parameters.Add("@password", stored);
             command.ExecuteNonQuery();
         }
     }
@@ -45,7 +47,7 @@ public class SiteTests
     [Fact]
     public async Task SignInSetsTheCookieForTheRightPasswordOnly()
     {
-        foreach (HttpResponseMessage refused in new[] { await SignIn("Тестер", "неверно"), await SignIn("Никто", "секрет") })
+        foreach (HttpResponseMessage refused in new[] { await SignIn("Тестер", "неверно"), await SignIn("Никто", "секрет"), await SignIn("Тестер", stored) })
         {
             Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
             Assert.Null(AuthCookie(refused));
