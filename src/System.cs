@@ -501,7 +501,7 @@ namespace Login
             {
                 this.BdpConnection1.Close();
             }
-            if (s != null && Borland.Delphi.Units.System.gw(s, HashPassword(this.tbPassword.Text, Convert.FromBase64String(s))) == 0)
+            if (s != null && Borland.Delphi.Units.System.CompareStr(s, HashPassword(this.tbPassword.Text, Convert.FromBase64String(s))) == 0)
             {
                 FormsAuthentication.RedirectFromLoginPage(this.tbUsername.Text, false);
             }

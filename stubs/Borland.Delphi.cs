@@ -188,7 +188,7 @@ namespace Borland.Delphi.Units
         public static readonly global::System.Text.Encoding AnsiEncoding = global::System.Text.Encoding.Default;
 
         // Compares two strings ordinally: 0 when they are equal.
-        public static int gw(string s1, string s2)
+        public static int CompareStr(string s1, string s2)
         {
             return string.CompareOrdinal(s1, s2);
         }
