@@ -38,7 +38,7 @@ namespace Borland.Delphi
             public EDiskFullClass()
             {
                 this.FInstanceTypeHandle = typeof(EDiskFull).TypeHandle;
-                base.FClassParent = ERuntimeError.RuntimeErrorClass.di;
+                base.FClassParent = ERuntimeError.RuntimeErrorClass.RuntimeErrorInstance;
             }
 
 
@@ -104,7 +104,7 @@ namespace Borland.Delphi
             public EInvalidInputClass()
             {
                 this.FInstanceTypeHandle = typeof(EInvalidInput).TypeHandle;
-                base.FClassParent = ERuntimeError.RuntimeErrorClass.di;
+                base.FClassParent = ERuntimeError.RuntimeErrorClass.RuntimeErrorInstance;
             }
 
 

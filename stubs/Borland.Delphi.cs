@@ -61,7 +61,7 @@ namespace Borland.Delphi
 
         public class RuntimeErrorClass : ClassReference
         {
-            public static readonly ERuntimeError.RuntimeErrorClass di = new ERuntimeError.RuntimeErrorClass();
+            public static readonly ERuntimeError.RuntimeErrorClass RuntimeErrorInstance = new ERuntimeError.RuntimeErrorClass();
 
             public RuntimeErrorClass()
             {

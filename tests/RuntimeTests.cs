@@ -13,9 +13,9 @@ public class RuntimeTests
         EDiskFull error = Assert.IsType<EDiskFull>(diskFull.CreateInstance("disk full", inner));
         Assert.Equal("disk full", error.Message);
         Assert.Same(inner, error.InnerException);
-        Assert.Same(ERuntimeError.RuntimeErrorClass.di, TObjectHelper.ClassParent(diskFull));
-        Assert.True(TObjectHelper.InheritsFrom(diskFull, ERuntimeError.RuntimeErrorClass.di));
-        Assert.False(TObjectHelper.InheritsFrom(ERuntimeError.RuntimeErrorClass.di, diskFull));
+        Assert.Same(ERuntimeError.RuntimeErrorClass.RuntimeErrorInstance, TObjectHelper.ClassParent(diskFull));
+        Assert.True(TObjectHelper.InheritsFrom(diskFull, ERuntimeError.RuntimeErrorClass.RuntimeErrorInstance));
+        Assert.False(TObjectHelper.InheritsFrom(ERuntimeError.RuntimeErrorClass.RuntimeErrorInstance, diskFull));
     }
 
     [Fact]
