@@ -492,16 +492,16 @@ namespace Login
             userName.Value = this.tbUsername.Text;
             command.Parameters.Add(userName);
             this.BdpConnection1.Open();
-            string s;
+            string storedPassword;
             try
             {
-                s = this.BdpCommand1.ExecuteScalar() as string;
+                storedPassword = this.BdpCommand1.ExecuteScalar() as string;
             }
             finally
             {
                 this.BdpConnection1.Close();
             }
-            if (s != null && Borland.Delphi.Units.System.CompareStr(s, HashPassword(this.tbPassword.Text, Convert.FromBase64String(s))) == 0)
+            if (storedPassword != null && Borland.Delphi.Units.System.CompareStr(storedPassword, HashPassword(this.tbPassword.Text, Convert.FromBase64String(storedPassword))) == 0)
             {
                 FormsAuthentication.RedirectFromLoginPage(this.tbUsername.Text, false);
             }
