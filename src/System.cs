@@ -50,23 +50,17 @@ namespace Borland.Delphi
 
             public override object CreateInstance()
             {
-                object instance = new EDiskFull();
-                return instance;
-
+                return new EDiskFull();
             }
 
             public override object CreateInstance(string message)
             {
-                object instance = new EDiskFull(message);
-                return instance;
-
+                return new EDiskFull(message);
             }
 
             public override object CreateInstance(string message, System.Exception innerException)
             {
-                object instance = new EDiskFull(message, innerException);
-                return instance;
-
+                return new EDiskFull(message, innerException);
             }
 
         }
@@ -116,23 +110,17 @@ namespace Borland.Delphi
 
             public override object CreateInstance()
             {
-                object instance = new EInvalidInput();
-                return instance;
-
+                return new EInvalidInput();
             }
 
             public override object CreateInstance(string message)
             {
-                object instance = new EInvalidInput(message);
-                return instance;
-
+                return new EInvalidInput(message);
             }
 
             public override object CreateInstance(string message, System.Exception innerException)
             {
-                object instance = new EInvalidInput(message, innerException);
-                return instance;
-
+                return new EInvalidInput(message, innerException);
             }
 
         }
@@ -181,23 +169,17 @@ namespace Borland.Delphi
 
             public virtual object CreateInstance()
             {
-                object instance = new EClassDelegatorError();
-                return instance;
-
+                return new EClassDelegatorError();
             }
 
             public virtual object CreateInstance(string message)
             {
-                object instance = new EClassDelegatorError(message);
-                return instance;
-
+                return new EClassDelegatorError(message);
             }
 
             public virtual object CreateInstance(string message, System.Exception innerException)
             {
-                object instance = new EClassDelegatorError(message, innerException);
-                return instance;
-
+                return new EClassDelegatorError(message, innerException);
             }
 
         }
@@ -242,8 +224,7 @@ namespace Borland.Delphi
             t.Reader = null;
             t.Writer = null;
             t.Mode = 0xd7b0;
-            int result = 0;
-            return result;
+            return 0;
         }
 
         public TextFileDriver()
@@ -339,9 +320,7 @@ namespace Borland.Delphi
 
             public virtual object CreateInstance()
             {
-                object instance = new TextFileDriver();
-                return instance;
-
+                return new TextFileDriver();
             }
 
         }
@@ -412,9 +391,7 @@ namespace Default
 
             public virtual object CreateInstance()
             {
-                object instance = new TWebForm1();
-                return instance;
-
+                return new TWebForm1();
             }
 
         }
@@ -558,9 +535,7 @@ namespace Login
 
             public virtual object CreateInstance()
             {
-                object instance = new TWebForm1();
-                return instance;
-
+                return new TWebForm1();
             }
 
         }
