@@ -345,21 +345,15 @@ namespace Default
         private void InitializeComponent()
         {
             base.Load += new System.EventHandler(Page_Load);
-            return;
-
         }
         private void Page_Load(object sender, System.EventArgs e)
         {
             base.Response.Write("<h1>Привет, " + base.User.Identity.Name + "!</h1>");
-            return;
-
         }
         protected override void OnInit(System.EventArgs e)
         {
             InitializeComponent();
             base.OnInit(e);
-            return;
-
         }
 
         static TWebForm1()
@@ -454,8 +448,6 @@ namespace Login
             this.BdpCommand1.UpdatedRowSource = UpdateRowSource.None;
             base.Load += new System.EventHandler(Page_Load);
             ((ISupportInitialize)this.DataSet1).EndInit();
-            return;
-
         }
         private void Button1_Click(object sender, System.EventArgs e)
         {
@@ -482,8 +474,6 @@ namespace Login
             {
                 FormsAuthentication.RedirectFromLoginPage(this.tbUsername.Text, false);
             }
-            return;
-
         }
         // passwrd holds Base64 of a 16-byte salt and the first 28 bytes of the password's
         // PBKDF2-HMAC-SHA256 with that salt, 100000 rounds: 60 characters.
@@ -491,19 +481,14 @@ namespace Login
         {
             salt = salt.Take(16).ToArray();
             return Convert.ToBase64String(salt.Concat(new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256).GetBytes(28)).ToArray());
-
         }
         private void Page_Load(object sender, System.EventArgs e)
         {
-            return;
-
         }
         protected override void OnInit(System.EventArgs e)
         {
             InitializeComponent();
             base.OnInit(e);
-            return;
-
         }
 
         static TWebForm1()
